@@ -252,24 +252,4 @@ namespace GarfioMod
             }
         }
     }
-
-    /// <summary>
-    /// Each concrete item only chooses which configuration block from Plugin drives it.
-    /// </summary>
-    public class HachaItem : GarfioItem
-    {
-        public override Arma Datos => Plugin.Hacha;
-    }
-    public class ArponItem : GarfioItem
-    {
-        public override Arma Datos => Plugin.Arpon;
-    }
-    public class MikhtafItem : GarfioItem
-    {
-        public override Arma Datos => Plugin.Mikhtaf;
-    }
-    public class KaginawaItem : GarfioItem
-    {
-        public override Arma Datos => Plugin.Kaginawa;
-    }
 }

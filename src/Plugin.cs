@@ -439,6 +439,10 @@ namespace GarfioMod
                 new ConfigDescription("While you charge a throw: Arc = the whole flight and a circle where it lands; Landing spot = only a small circle where it lands; Off = throw by eye. Green when it will hook something",
                     new AcceptableValueList<string>("Arc", "Landing spot", "Off")));
 
+            // tecla para localizar: escribe en el log lo que miras (None = apagado)
+            teclaLocalizar = Config.Bind("Shop", "Locate key", KeyCode.None,
+                "Logs the scene, root, object and point you look at, relative to the root (for placing shops)");
+
             // la pesca del arpon al caer al mar (en %)
             ProbPesca = Fijo("Harpoon Fishing", "Chance", 3f,
                 "Chance (%) of spearing a fish when the harpoon falls into the sea");
@@ -449,8 +453,9 @@ namespace GarfioMod
             CargarPaquete();
             // The directory patch inserts the weapons before any directory's Start runs; the drop
             // patch takes over the drop button in charged mode.
-            Harmony.CreateAndPatchAll(typeof(ParcheDirectorio), ID);
-            Harmony.CreateAndPatchAll(typeof(ParcheLanzar), ID);
+            Harmony harmony = new Harmony(ID);
+            harmony.CreateClassProcessor(typeof(ParcheDirectorio)).Patch();
+            harmony.CreateClassProcessor(typeof(ParcheLanzar)).Patch();
             // When the directory already exists, its Start has already run, so the prefix patch
             // will not fire for it and the weapons are inserted by hand.
             if (PrefabsDirectory.instance != null)

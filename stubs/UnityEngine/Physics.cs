@@ -350,24 +350,21 @@ namespace UnityEngine
                 Vector3 dir = paso / largo;
                 float mejor = largo;
                 Vector3 normal = Vector3.zero;
-                foreach (Collider propio in propios)
-                    foreach (Vector3 p in propio.Muestras())
-                        foreach (Collider c in otros)
-                        {
-                            if (ignorados.Contains((propio, c))) continue;
-                            float s0 = c.Distancia(p);
-                            if (s0 <= Piel)
-                            {
-                                Vector3 n0 = c.Normal(p);
-                                if (Vector3.Dot(dir, n0) < -1e-4f) { mejor = 0f; normal = n0; }
-                                continue;
-                            }
-                            if (Trazar(c, p, dir, 0f, largo + Piel, out RaycastHit h, out bool dentro) && !dentro && h.distance - Piel < mejor)
-                            {
-                                mejor = Math.Max(0f, h.distance - Piel);
-                                normal = h.normal;
-                            }
-                        }
+                foreach ((Vector3 p, Collider c) in Pares(propios, otros))
+                {
+                    float s0 = c.Distancia(p);
+                    if (s0 <= Piel)
+                    {
+                        Vector3 n0 = c.Normal(p);
+                        if (Vector3.Dot(dir, n0) < -1e-4f) { mejor = 0f; normal = n0; }
+                        continue;
+                    }
+                    if (Trazar(c, p, dir, 0f, largo + Piel, out RaycastHit h, out bool dentro) && !dentro && h.distance - Piel < mejor)
+                    {
+                        mejor = Math.Max(0f, h.distance - Piel);
+                        normal = h.normal;
+                    }
+                }
                 rb.transform.position += dir * mejor;
                 if (normal == Vector3.zero) break;
                 float vn = Vector3.Dot(vel, normal);
@@ -384,15 +381,20 @@ namespace UnityEngine
             }
             // What a turn pushed into another collider is pushed back out.
             Vector3 salida = Vector3.zero;
-            foreach (Collider propio in propios)
-                foreach (Vector3 p in propio.Muestras())
-                    foreach (Collider c in otros)
-                    {
-                        if (ignorados.Contains((propio, c))) continue;
-                        float s = c.Distancia(p);
-                        if (s < -Piel && -s > salida.magnitude && -s < 0.25f) salida = c.Normal(p) * -s;
-                    }
+            foreach ((Vector3 p, Collider c) in Pares(propios, otros))
+            {
+                float s = c.Distancia(p);
+                if (s < -Piel && -s > salida.magnitude && -s < 0.25f) salida = c.Normal(p) * -s;
+            }
             rb.transform.position += salida;
         }
+
+        /// <summary>Each sample point of the body's own colliders with each other collider that pair does not ignore.</summary>
+        static IEnumerable<(Vector3, Collider)> Pares(Collider[] propios, List<Collider> otros) =>
+            from propio in propios
+            from p in propio.Muestras()
+            from c in otros
+            where !ignorados.Contains((propio, c))
+            select (p, c);
     }
 }

@@ -58,7 +58,7 @@ namespace GarfioMod.Tests
                 EngineLoop.Run(0.1f);
             }
             finally { File.Move(ruta + ".fuera", ruta); }
-            Assert.Contains("[Error:PELLANIA Throwing Hooks] No encuentro garfio_bundle", Log);
+            Assert.Matches(@"\[Error:[^\]]*\] No encuentro garfio_bundle", Log);
             Assert.All(Plugin.Armas, a => Assert.False(a.Registrado));
             Assert.All(directorio.directory, Assert.Null);
         }

@@ -31,7 +31,7 @@ namespace GarfioMod.Tests
             Directory.CreateDirectory(carpeta);
             Environment.CurrentDirectory = carpeta;
             Console.SetOut(log);
-            Plugin.EnMano = null; Plugin.CargaMira = -1f; Plugin.TirandoCuerda = false;
+            Plugin.Instancia = null; Plugin.EnMano = null; Plugin.CargaMira = -1f; Plugin.TirandoCuerda = false;
             Plugin.TipoAttachable = null; Plugin.PropPosColgado = Plugin.PropGiroColgado = null;
             PrefabsDirectory.instance = null; FloatingOriginManager.instance = null;
             GPButtonInventorySlot.inventorySlots = null;

@@ -394,8 +394,16 @@ namespace UnityEngine
 
         static bool Activa(MonoBehaviour mb) => !mb.destruido && mb.enabled && mb.gameObject.activeInHierarchy;
 
-        static IEnumerable<MonoBehaviour> EnOrden() => conductas.Where(Activa)
-            .OrderBy(mb => mb.GetType().GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0).ToList();
+        static readonly Dictionary<Type, int> ordenes = new Dictionary<Type, int>();
+
+        static int Orden(Type tipo)
+        {
+            if (!ordenes.TryGetValue(tipo, out int orden))
+                ordenes[tipo] = orden = tipo.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+            return orden;
+        }
+
+        static IEnumerable<MonoBehaviour> EnOrden() => conductas.Where(Activa).OrderBy(mb => Orden(mb.GetType())).ToList();
 
         static void Iniciar()
         {

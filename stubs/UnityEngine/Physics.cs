@@ -30,8 +30,8 @@ namespace UnityEngine
         internal abstract float Distancia(Vector3 p);
         public abstract Bounds bounds { get; }
         public abstract Vector3 ClosestPoint(Vector3 position);
-        /// <summary>Points on the shape that a moving body sweeps against the others.</summary>
-        internal abstract IEnumerable<Vector3> Muestras();
+        /// <summary>Points on the shape that a moving body sweeps against the others (a capsule, the player's, never moves as a body).</summary>
+        internal virtual IEnumerable<Vector3> Muestras() => Enumerable.Empty<Vector3>();
 
         internal Vector3 Normal(Vector3 p)
         {
@@ -130,13 +130,6 @@ namespace UnityEngine
             Vector3 s = EnSegmento(position);
             Vector3 d = position - s;
             return d.magnitude <= radius ? position : s + d.normalized * radius;
-        }
-
-        internal override IEnumerable<Vector3> Muestras()
-        {
-            Segmento(out Vector3 a, out Vector3 b);
-            yield return a - Vector3.up * radius;
-            yield return b + Vector3.up * radius;
         }
 
         public override Bounds bounds

@@ -126,7 +126,9 @@ namespace GarfioMod.Tests
             GameObject modelo = new GameObject("fish");
             modelo.transform.position = new Vector3(0f, -200f, 0f);
             modelo.AddComponent<BoxCollider>().size = Vector3.one * 0.3f;
-            modelo.AddComponent<ShipItem>();
+            ShipItem pescado = modelo.AddComponent<ShipItem>();
+            pescado.floaterHeight = 0.3f;
+            pescado.buoyancy = 2f;
             modelo.AddComponent<SaveablePrefab>();
             new GameObject("ocean").AddComponent<OceanFishes>().fishes = new[] { modelo };
             Preparar("Arpon", suelo: false);
@@ -138,9 +140,11 @@ namespace GarfioMod.Tests
             Assert.Equal("fish", pez.name);
             Assert.True(pez.sold);
             Assert.Contains(pez.GetComponent<SaveablePrefab>(), SaveablePrefab.registered);
-            float antes = Vector3.Distance(camara.transform.position, pez.transform.position);
-            EngineLoop.Run(1f);
-            Assert.True(Vector3.Distance(camara.transform.position, pez.transform.position) < antes);
+            Assert.True(Hasta(() => Vector3.Distance(Mano, pez.transform.position) < 2f, 20f));
+            puntero.PickUpItem(pez);
+            EngineLoop.Frame();
+            Assert.False(plugin.Volando());
+            Assert.Same(pez, puntero.GetHeldItem());
         }
 
         [Fact]
@@ -169,7 +173,8 @@ namespace GarfioMod.Tests
             EngineLoop.Frame();
             jugador.transform.position += new Vector3(1.5f, 0f, 0f);    // past the shift distance
             EngineLoop.Run(1f);
-            Assert.Contains("MUNDO: el juego ha desplazado el mundo", Log);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(Log, "MUNDO: el juego ha desplazado el mundo"));
+            Assert.Equal(new Vector3(-1.5f, 0f, 3f), origen.transform.position);
             Assert.Contains("HACHA: clavada en 'crate'", Log);
         }
 

@@ -7,8 +7,6 @@ namespace GarfioMod.Tests
 {
     public class GancharTests : Mundo
     {
-        Vector3 Mano => camara.transform.position + camara.transform.forward * 0.4f - camara.transform.up * 0.3f + camara.transform.right * 0.2f;
-
         GarfioItem Preparar()
         {
             Cargar();

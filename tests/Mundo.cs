@@ -64,6 +64,8 @@ namespace GarfioMod.Tests
 
         protected string Log => log.ToString();
 
+        protected Vector3 Mano => camara.transform.position + camara.transform.forward * 0.4f - camara.transform.up * 0.3f + camara.transform.right * 0.2f;
+
         protected void Directorio()
         {
             GameObject g = new GameObject("Prefabs");

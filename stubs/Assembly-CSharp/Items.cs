@@ -56,7 +56,7 @@ public class ShipItem : PickupableItem
     }
 }
 
-/// <summary>The item's physics body: a loose item that has rested for a second becomes kinematic until something makes it dynamic again.</summary>
+/// <summary>The item's physics body: a loose item floats in the sea, and one that has rested for a second becomes kinematic until something makes it dynamic again.</summary>
 public class ItemRigidbody : MonoBehaviour
 {
     public bool attached;
@@ -64,6 +64,7 @@ public class ItemRigidbody : MonoBehaviour
     internal Transform hueco;
     public Transform currentBox;
     float quieto;
+    const float FrenoAgua = 4f;
 
     public ShipItem GetShipItem() => item;
     public Transform GetCurrentBox() => currentBox;
@@ -80,8 +81,23 @@ public class ItemRigidbody : MonoBehaviour
     {
         Rigidbody rb = GetComponent<Rigidbody>();
         if (rb == null || rb.isKinematic || item == null || item.held != null) return;
+        Flotar(rb);
         quieto = rb.velocity.sqrMagnitude < 0.0025f ? quieto + Time.fixedDeltaTime : 0f;
         if (quieto > 1f) rb.isKinematic = true;
+    }
+
+    /// <summary>Below the sea the item is pushed up by its buoyancy, growing to full at floaterHeight deep, and slowed by the water.</summary>
+    void Flotar(Rigidbody rb)
+    {
+        Crest.SampleHeightHelper mar = new Crest.SampleHeightHelper();
+        mar.Init(rb.position);
+        mar.Sample(out float altura);
+        float fondo = altura - rb.position.y;
+        if (fondo <= 0f) return;
+        float parte = Mathf.Clamp01(fondo / item.floaterHeight);
+        rb.AddForce(Vector3.up * item.buoyancy * -Physics.gravity.y * parte);
+        rb.velocity *= 1f - Mathf.Clamp01(FrenoAgua * Time.fixedDeltaTime * parte);
+        rb.angularVelocity *= 1f - Mathf.Clamp01(FrenoAgua * Time.fixedDeltaTime * parte);
     }
 }
 
@@ -121,6 +137,7 @@ public class GoPointer : MonoBehaviour
     public void PickUpItem(PickupableItem item)
     {
         if (heldItem != null) DropItem();
+        if (heldItem != null) return;
         heldItem = item;
         item.held = this;
         item.gameObject.SetActive(true);

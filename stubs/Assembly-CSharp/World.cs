@@ -56,7 +56,7 @@ public class ShopItemSpawner : MonoBehaviour
     }
 }
 
-/// <summary>Its transform is the world's origin: when the player gets farther than shiftDistance from it, the origin (and all under it) and the player move back toward zero.</summary>
+/// <summary>Its transform is the world's origin: when the player gets farther than shiftDistance from the world's zero, the origin (and all under it) and the player move back by that much.</summary>
 public class FloatingOriginManager : MonoBehaviour
 {
     public static FloatingOriginManager instance;
@@ -68,7 +68,7 @@ public class FloatingOriginManager : MonoBehaviour
     {
         Transform jugador = Refs.charController != null ? Refs.charController.transform.root : null;
         if (jugador == null || jugador.IsChildOf(transform)) return;
-        Vector3 lejos = jugador.position - transform.position;
+        Vector3 lejos = jugador.position;
         lejos.y = 0f;
         if (lejos.magnitude <= shiftDistance) return;
         transform.position -= lejos;

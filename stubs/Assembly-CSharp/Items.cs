@@ -96,8 +96,9 @@ public class ItemRigidbody : MonoBehaviour
         if (fondo <= 0f) return;
         float parte = Mathf.Clamp01(fondo / item.floaterHeight);
         rb.AddForce(Vector3.up * item.buoyancy * -Physics.gravity.y * parte);
-        rb.velocity *= 1f - Mathf.Clamp01(FrenoAgua * Time.fixedDeltaTime * parte);
-        rb.angularVelocity *= 1f - Mathf.Clamp01(FrenoAgua * Time.fixedDeltaTime * parte);
+        float frenado = 1f - Mathf.Clamp01(FrenoAgua * Time.fixedDeltaTime * parte);
+        rb.velocity *= frenado;
+        rb.angularVelocity *= frenado;
     }
 }
 

@@ -2409,6 +2409,8 @@ namespace GarfioMod
                 RaycastHit bajo;
                 if (Physics.Raycast(posVuelta + Vector3.up * 1.5f, Vector3.down, out bajo, 3f, ~0, QueryTriggerInteraction.Ignore) && bajo.point.y > suelo)
                     suelo = bajo.point.y;
+                // Once the rope is let go, it floats again only if the sea is what it lies on.
+                enAgua = suelo == AlturaMar(posVuelta);
                 // Kept 3 cm above that ground, with the fall stopped.
                 if (posVuelta.y < suelo + 0.03f)
                 {

@@ -2405,12 +2405,13 @@ namespace GarfioMod
                 posVuelta.y += velVueltaY * dt;
                 // The ground is the higher of the sea and whatever a 3 m ray cast down from 1.5 m
                 // above finds.
-                float suelo = AlturaMar(posVuelta);
+                float mar = AlturaMar(posVuelta);
+                float suelo = mar;
                 RaycastHit bajo;
                 if (Physics.Raycast(posVuelta + Vector3.up * 1.5f, Vector3.down, out bajo, 3f, ~0, QueryTriggerInteraction.Ignore) && bajo.point.y > suelo)
                     suelo = bajo.point.y;
                 // Once the rope is let go, it floats again only if the sea is what it lies on.
-                enAgua = suelo == AlturaMar(posVuelta);
+                enAgua = suelo == mar;
                 // Kept 3 cm above that ground, with the fall stopped.
                 if (posVuelta.y < suelo + 0.03f)
                 {

@@ -65,6 +65,7 @@ public class ItemRigidbody : MonoBehaviour
     public Transform currentBox;
     float quieto;
     const float FrenoAgua = 4f;
+    readonly Crest.SampleHeightHelper mar = new Crest.SampleHeightHelper();
 
     public ShipItem GetShipItem() => item;
     public Transform GetCurrentBox() => currentBox;
@@ -89,7 +90,6 @@ public class ItemRigidbody : MonoBehaviour
     /// <summary>Below the sea the item is pushed up by its buoyancy, growing to full at floaterHeight deep, and slowed by the water.</summary>
     void Flotar(Rigidbody rb)
     {
-        Crest.SampleHeightHelper mar = new Crest.SampleHeightHelper();
         mar.Init(rb.position);
         mar.Sample(out float altura);
         float fondo = altura - rb.position.y;

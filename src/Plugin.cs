@@ -844,7 +844,7 @@ namespace GarfioMod
         {
             // Only in charged mode, with a hook tool actually held and nothing thrown; otherwise
             // the bar is left as it is.
-            if (!CargaLanzamiento() || EnMano == null || ((PickupableItem)EnMano).held == null || fase != Fase.Nada)
+            if (!CargaLanzamiento() || EnMano == null || EnMano.held == null || fase != Fase.Nada)
                 return;
             // Looked up once; if the game lacks the field, the bar never follows the game's
             // charge.
@@ -853,7 +853,7 @@ namespace GarfioMod
             if (campoFuerza == null)
                 return;
             // Read from the pointer that is holding the item.
-            float f = (float)campoFuerza.GetValue((((PickupableItem)EnMano)).held);
+            float f = (float)campoFuerza.GetValue(EnMano.held);
             // At 0.01 or below the charge counts as released; the bar is cleared only on the first
             // such frame, leaving −1 so the arc preview also hides.
             if (f <= 0.01f)
@@ -1041,7 +1041,7 @@ namespace GarfioMod
         {
             // A missing crosshair setting counts as on; the item must have been reported held
             // within the last 0.25 s and nothing may be thrown.
-            return (PuntoMira == null || PuntoMira.Value) && EnMano != null && ((PickupableItem)EnMano).held != null &&
+            return (PuntoMira == null || PuntoMira.Value) && EnMano != null && EnMano.held != null &&
                 Time.time - VistoEnMano < 0.25f && fase == Fase.Nada;
         }
         void RevisarPuntoMira()
@@ -1350,7 +1350,7 @@ namespace GarfioMod
             // A missing trajectory setting counts as "Arc".
             string modo = ModoTrayectoria != null ? ModoTrayectoria.Value : "Arc";
             // Shown only while charging with a tool held and nothing thrown.
-            bool ver = modo != "Off" && CargaMira >= 0f && EnMano != null && ((PickupableItem)EnMano).held != null
+            bool ver = modo != "Off" && CargaMira >= 0f && EnMano != null && EnMano.held != null
                 && EnMano.Datos != null && fase == Fase.Nada;
             if (!ver)
             {
@@ -1820,7 +1820,7 @@ namespace GarfioMod
             }
             // The tool left the player's hand; what was hooked is saved before Soltar clears it,
             // so the coroutine can store the tool and hand the item over.
-            if (lanzadora == null || ((PickupableItem)lanzadora).held == null)
+            if (lanzadora == null || lanzadora.held == null)
             {
                 // has soltado el arma de la mano: se guarda y, si traia algo cerca, te lo da
                 GarfioItem soltada = lanzadora;
@@ -3120,7 +3120,7 @@ namespace GarfioMod
                 if (s == null || s.currentItem != null) continue;
                 try
                 {
-                    s.InsertItem((ShipItem)h);
+                    s.InsertItem(h);
                     Logger.LogDebug("Hook: stored in inventory slot " + s.slotIndex);
                     return true;
                 }
@@ -3290,7 +3290,7 @@ namespace GarfioMod
             // Waits one physics step so the game finishes dropping the tool.
             yield return new WaitForFixedUpdate();
             // Stops if the tool was destroyed or picked up again.
-            if (h == null || ((PickupableItem)h).held != null)
+            if (h == null || h.held != null)
                 yield break;
             // Goes to the inventory if a slot is free, otherwise to the player's feet.
             if (!AlInventario(h))
@@ -3299,7 +3299,7 @@ namespace GarfioMod
             yield return new WaitForFixedUpdate();
             Camera cam = Camera.main;
             // Hands over the hooked item only if it is unheld and within 3.5 m.
-            if (traido != null && ((PickupableItem)traido).held == null && cam != null
+            if (traido != null && traido.held == null && cam != null
                 && Vector3.Distance(Ojos(cam.transform), traido.transform.position) < 3.5f)
                 AlasManos(traido);
         }

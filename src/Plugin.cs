@@ -1381,7 +1381,7 @@ namespace GarfioMod
             {
                 // Velocity is updated before position, the same order Volar uses, so the two paths
                 // agree step for step.
-                vel += Vector3.down * 9.81f * 0.03f;
+                vel += Vector3.down * Gravedad() * 0.03f;
                 Vector3 sig = p + vel * 0.03f;
                 // al final de la cuerda cae recto
                 if (Vector3.Distance(origen, sig) >= Alcance)
@@ -1658,7 +1658,7 @@ namespace GarfioMod
                 {
                     // Distance along the view to the plane y = 0: a camera at y = 3 looking down
                     // with a forward y of −0.2 reaches it after 15 m.
-                    float dMar = (0f - t.position.y) / t.forward.y;
+                    float dMar = (NivelMar - t.position.y) / t.forward.y;
                     // The sea counts only if it is more than 1.5 m away, within the rope, and not
                     // behind a closer hit (with 0.3 m slack).
                     if (dMar > 1.5f && dMar <= Alcance && dMar < distGolpe + 0.3f)
@@ -2401,7 +2401,7 @@ namespace GarfioMod
             {
                 // lejos: se arrastra por el suelo o el agua
                 posVuelta += plano.normalized * Mathf.Min(9f * dt, plano.magnitude);
-                velVueltaY -= 9.81f * dt;
+                velVueltaY -= Gravedad() * dt;
                 posVuelta.y += velVueltaY * dt;
                 // The ground is the higher of the sea and whatever a 3 m ray cast down from 1.5 m
                 // above finds.
@@ -2650,7 +2650,7 @@ namespace GarfioMod
         void Caer(float dt)
         {
             // Gravity, then a 6 cm sweep along this frame's fall.
-            velCaida += Vector3.down * 9.81f * dt;
+            velCaida += Vector3.down * Gravedad() * dt;
             Vector3 paso = velCaida * dt;
             float largoPaso = paso.magnitude;
             if (largoPaso > 0.0001f)
@@ -2968,7 +2968,7 @@ namespace GarfioMod
                 // Buoyancy ramps from 0 at 5 cm above the surface to full at 20 cm below.
                 float f = Mathf.Clamp01((hundido + 0.05f) / 0.25f);
                 // Full buoyancy is 1.7 g upward, a net 0.7 g against gravity.
-                fisica.AddForce(Vector3.up * 9.81f * 1.7f * f, ForceMode.Acceleration);
+                fisica.AddForce(Vector3.up * Gravedad() * 1.7f * f, ForceMode.Acceleration);
                 // Water damping grows with depth, 2.5 per second for speed and 3 per second for
                 // spin.
                 fisica.velocity *= 1f - Mathf.Clamp01(2.5f * dt * f);

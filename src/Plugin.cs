@@ -966,8 +966,7 @@ namespace GarfioMod
             {
                 if (marcaMundo == null)
                 {
-                    GameObject mc = new GameObject("PELLANIA hooks marca");
-                    marcaMundo = mc.transform;
+                    marcaMundo = new GameObject("PELLANIA hooks marca").transform;
                 }
                 marcaMundo.SetParent(o, false);
                 marcaMundo.localPosition = Vector3.zero;
@@ -1666,8 +1665,7 @@ namespace GarfioMod
                         destino = t.position + t.forward * dMar;
                         // A roll from 0 to 100 against the percentage, so the default 3 succeeds
                         // about three times in a hundred.
-                        float tirada = UnityEngine.Random.value * 100f;
-                        pescar = tirada < ProbPesca.Value;
+                        pescar = UnityEngine.Random.value * 100f < ProbPesca.Value;
                         Logger.LogDebug("ARPON: cae al mar a " + dMar.ToString("F1") + " m" + (pescar ? " ... y hay pez!" : " (sin pez)"));
                     }
                 }
